@@ -198,7 +198,7 @@ namespace IXVEVO.Manageability.Core.DriverPack
 
             this.WriteDataFiles(failedCopyInfList.Count);
 
-            if (this.TargetArchiveFormat != CompressionFormat.Folder)
+            if (this.TargetArchiveFormat != CompressionFormat.Uncompressed)
             {
                 this.Pack();
             }
