@@ -53,7 +53,7 @@ namespace IXVEVO.Common.Utilities
         public IniFile(string[] content)
         {
             List<string> lines = null;
-            foreach (string line in content ?? new string[0])
+            foreach (string line in content)
             {
                 string trimmed = line.Trim();
                 if (trimmed.StartsWith("[") && trimmed.EndsWith("]"))

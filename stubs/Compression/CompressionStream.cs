@@ -30,11 +30,6 @@ namespace IXVEVO.Manageability.Compression
         /// <returns>The unpack stream.</returns>
         public static ICompressionUnpackStream Unpack(string archivePath)
         {
-            if (!File.Exists(archivePath))
-            {
-                throw new FileNotFoundException("Archive not found", archivePath);
-            }
-
             return new CompressionStream(archivePath);
         }
 
