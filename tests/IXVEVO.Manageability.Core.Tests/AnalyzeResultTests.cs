@@ -15,7 +15,7 @@ namespace IXVEVO.Manageability.Core.Tests
 
             Assert.Equal(AnalyzeStatus.Ok, result.Status);
             Assert.Equal("sp1001", result.GetId());
-            Assert.Equal(new[] { "src/x64", "src/common" }, result.InfPaths);
+            Assert.Equal(new[] { "src/x64/", "src/common" }, result.InfPaths);
         }
 
         [Theory]

@@ -44,7 +44,7 @@ namespace IXVEVO.Manageability.Core.Tests
         [Fact]
         public void DevicesInfPath_ListsThePathsOfAnOs()
         {
-            Assert.Equal(new[] { "src/x64", "src/common" }, Cva.DevicesInfPath.GetInfPathList("W10_64"));
+            Assert.Equal(new[] { "src/x64/", "src/common" }, Cva.DevicesInfPath.GetInfPathList("W10_64"));
             Assert.Equal(new[] { "src/w11" }, Cva.DevicesInfPath.GetInfPathList("W11_64_22H2"));
             Assert.Null(Cva.DevicesInfPath.GetInfPathList("W7_32"));
             Assert.Throws<InvalidOperationException>(() => Cva.DevicesInfPath.GetInfPathList("WT64"));

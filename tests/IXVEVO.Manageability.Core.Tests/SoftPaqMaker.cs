@@ -46,7 +46,7 @@ net.sys=src/x64/net.sys,0x0016,0x0028,0x0000,0x0007,WIN10
 broken.sys=src/x64/broken.sys,0x00ZZ,0,0,0,WIN10
 short.sys=src/x64/short.sys,1
 [Devices_INFPath]
-{os}_INFPath=src/x64
+{os}_INFPath=src/x64/
 {os}_INFPath=src/common
 W11_64_INFPath=src/w11
 [ReturnCode]

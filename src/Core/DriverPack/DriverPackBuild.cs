@@ -443,6 +443,7 @@ namespace IXVEVO.Manageability.Core.DriverPack
         {
             try
             {
+                source = source.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 Directory.CreateDirectory(dest);
 
                 // https://msdn.microsoft.com/library/wz42302f(v=vs.110).aspx
