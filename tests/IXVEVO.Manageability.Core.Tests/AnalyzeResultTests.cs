@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using IXVEVO.Manageability.Core.DriverPack;
 using Xunit;
 
@@ -31,6 +32,22 @@ namespace IXVEVO.Manageability.Core.Tests
             result.Analyze();
 
             Assert.Equal(expected, result.Status);
+        }
+
+        [Theory]
+        [InlineData(AnalyzeStatus.Ok, "[Softpaq]", "SoftpaqNumber=", "SoftPaqSHA256=")]
+        [InlineData(AnalyzeStatus.Ok, "SoftpaqNumber=")]
+        [InlineData(AnalyzeStatus.NotApplicable, "[Softpaq]", "SoftpaqNumber=", "SoftPaqSHA256=", "[Private]", "DPB_Compliant=", "Private_SSMCompliant=")]
+        public void Analyze_ReadsAPayloadThatIsNotASoftPaq(AnalyzeStatus expected, params string[] droppedLines)
+        {
+            string cva = Path.Combine(SoftPaqMaker.NewFolder(), "payload.cva");
+            File.WriteAllLines(cva, SoftPaqMaker.CvaLines("sp1001", "00FF").Where(line => !droppedLines.Any(line.StartsWith)));
+            var result = new AnalyzeResult(cva, "W10_64");
+
+            result.Analyze();
+
+            Assert.Equal(expected, result.Status);
+            Assert.Equal(string.Empty, result.GetId());
         }
     }
 }

@@ -90,7 +90,7 @@ namespace IXVEVO.Manageability.Core.DriverPack
                 return;
             }
 
-            this.IsSoftPaq = (this.Cva.Softpaq != null && this.Cva.Softpaq.SoftpaqNumber.Length > 0);
+            this.IsSoftPaq = (this.Cva.Softpaq != null && !string.IsNullOrEmpty(this.Cva.Softpaq.SoftpaqNumber));
             if (this.IsSoftPaq)
             {
                 this.ExePath = this.CvaPath.Replace(".cva", ".exe");
@@ -101,13 +101,13 @@ namespace IXVEVO.Manageability.Core.DriverPack
                 }
             }
 
-            if (!this.IsSha256Match())
+            if (this.IsSoftPaq && !this.IsSha256Match())
             {
                 this.Status = AnalyzeStatus.SoftPaqSha256NotMatch;
                 return;
             }
 
-            if (!this.Cva.Private.IsDpbCompliant())
+            if (this.Cva.Private?.IsDpbCompliant() != true)
             {
                 this.Status = AnalyzeStatus.NotApplicable;
                 this.StatusDescription = "Not a driver pack builder compliant payload.";
