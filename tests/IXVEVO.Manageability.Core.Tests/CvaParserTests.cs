@@ -87,7 +87,7 @@ namespace IXVEVO.Manageability.Core.Tests
             var file = Cva.DetailFileInformation.File.Single();
             Assert.Equal("src/x64/net.sys", file.RelativePath);
             Assert.Equal("22.40.0.7", file.FileVersion);
-            Assert.Equal("WIN10", file.OsData);
+            Assert.Equal("WIN10,WIN11", file.OsData);
         }
     }
 }

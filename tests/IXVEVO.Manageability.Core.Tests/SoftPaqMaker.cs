@@ -42,7 +42,7 @@ Private_SSMCompliant=1
 Fixes a link=down issue.
 [Detail File Information]
 bios.bin=ROM,Q78,01,15,20,20
-net.sys=src/x64/net.sys,0x0016,0x0028,0x0000,0x0007,WIN10
+net.sys=src/x64/net.sys,0x0016,0x0028,0x0000,0x0007,WIN10,WIN11
 broken.sys=src/x64/broken.sys,0x00ZZ,0,0,0,WIN10
 short.sys=src/x64/short.sys,1
 [Devices_INFPath]

@@ -45,7 +45,7 @@ namespace IXVEVO.Manageability.Core.Cva.Sections
                     // value: ROM, M09_16_03, H09_16_00, F09_16_03, 0008_09_16_02, Teton
                     // or: INF, version, a, b, c, d, OS1, OS2, ..
                     string[] values = item.SourcePath.Split(',');
-                    if (values.Length != 6)
+                    if (values.Length < 6)
                     {
                         continue;
                     }
@@ -64,7 +64,7 @@ namespace IXVEVO.Manageability.Core.Cva.Sections
                         {
                             RelativePath = values[0],
                             FileVersion = string.Join(".", values.Skip(1).Take(4).Select(a => Convert.ToInt32(a, 16))),
-                            OsData = values[5]
+                            OsData = string.Join(",", values.Skip(5))
                         });
                     }
                 }
