@@ -37,6 +37,9 @@ namespace IXVEVO.Manageability.Core.Tests
             Assert.True(Cva.SystemInformation.SupportsSystemId("8549"));
             Assert.True(Cva.SystemInformation.SupportsSystemId("0x8549"));
             Assert.False(Cva.SystemInformation.SupportsSystemId("8550"));
+            var withoutPrefix = CvaParser.Parse(new[] { "[System Information]", "SysId1=8549" }).SystemInformation;
+            Assert.True(withoutPrefix.SupportsSystemId("8549"));
+            Assert.True(withoutPrefix.SupportsSystemId("0x8549"));
             Assert.True(Cva.SystemInformation.SupportsModel(" elitebook 850 G7 "));
             Assert.False(Cva.SystemInformation.SupportsModel("EliteBook 860 G7"));
         }

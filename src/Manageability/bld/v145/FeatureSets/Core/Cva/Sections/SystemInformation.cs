@@ -46,13 +46,13 @@ namespace IXVEVO.Manageability.Core.Cva.Sections
                 return false;
             }
 
-            // some sys Ids in the cva don't have a 0x prefixed, so to make sure we match we will add it
+            // some sys Ids in the cva don't have a 0x prefixed, so to make sure we match we will add it to both
             if (!sysId.StartsWith("0x", StringComparison.CurrentCultureIgnoreCase))
             {
                 sysId = "0x" + sysId;
             }
 
-            return _items.Any(entry => entry.SystemId.Equals(sysId, StringComparison.CurrentCultureIgnoreCase));
+            return _items.Any(entry => (entry.SystemId.StartsWith("0x", StringComparison.CurrentCultureIgnoreCase) ? entry.SystemId : "0x" + entry.SystemId).Equals(sysId, StringComparison.CurrentCultureIgnoreCase));
         }
 
         /// <summary>
