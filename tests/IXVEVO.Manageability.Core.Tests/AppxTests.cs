@@ -76,17 +76,19 @@ namespace IXVEVO.Manageability.Core.Tests
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
             MakeBundle(Path.Combine(folder, "sub"));
             MakePackage(folder, "Viewer.appx", $"Name=\"Contoso.Viewer\" Publisher=\"{Contoso}\" Version=\"1.0.0.0\" ProcessorArchitecture=\"x86\"");
+            MakePackage(folder, "Editor.msix", $"Name=\"Contoso.Editor\" Publisher=\"{Contoso}\" Version=\"1.0.0.0\" ProcessorArchitecture=\"x64\"");
             MakePackage(folder, "Store.appx", $"Name=\"Microsoft.Store\" Publisher=\"{Microsoft}\" Version=\"1.0.0.0\"");
             File.WriteAllText(Path.Combine(folder, "NotAPackage.appx"), "text");
 
             Assert.Single(AppxBundleInfo.Get(folder));
-            Assert.Single(AppxInfo.Get(folder));
+            Assert.Equal(2, AppxInfo.Get(folder).Count);
             Assert.Equal(
                 new[]
                 {
                     "Contoso.Tools_2.0.0.0_x64__474wevmfcrmgw=Contoso.Tools_2.0.0.0_neutral_~_474wevmfcrmgw",
                     "Contoso.Tools_2.0.0.0_neutral_scale-200_474wevmfcrmgw=Contoso.Tools_2.0.0.0_neutral_~_474wevmfcrmgw",
                     "Contoso.Viewer_1.0.0.0_x86__474wevmfcrmgw=",
+                    "Contoso.Editor_1.0.0.0_x64__474wevmfcrmgw=",
                 },
                 AppxInfo.CvaStorePackageInfo(folder));
         }

@@ -202,7 +202,7 @@ namespace IXVEVO.Manageability.Core.Uwp
 
             // Search within all sub-folders
             DirectoryInfo di = new DirectoryInfo(folderPath);
-            FileInfo[] fiArray = di.EnumerateFiles("*" + Extension, SearchOption.AllDirectories).ToArray();
+            FileInfo[] fiArray = di.EnumerateFiles("*" + Extension, SearchOption.AllDirectories).Concat(di.EnumerateFiles("*.msix", SearchOption.AllDirectories)).ToArray();
 
             foreach (FileInfo fi in fiArray)
             {
