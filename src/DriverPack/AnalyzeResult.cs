@@ -93,7 +93,7 @@ namespace IXVEVO.Manageability.Core.DriverPack
             this.IsSoftPaq = (this.Cva.Softpaq != null && !string.IsNullOrEmpty(this.Cva.Softpaq.SoftpaqNumber));
             if (this.IsSoftPaq)
             {
-                this.ExePath = this.CvaPath.Replace(".cva", ".exe");
+                this.ExePath = this.CvaPath.Replace(Constants.CvaExtension, Constants.ExeExtension);
                 if (!File.Exists(this.ExePath))
                 {
                     this.Status = AnalyzeStatus.SoftPaqExePathNotExist;

@@ -24,7 +24,7 @@ namespace IXVEVO.Manageability.Core.DriverPack
                 xmlWriter.WriteStartElement("HPDriverPack");
                 xmlWriter.WriteAttributeString("schemaVersion", "1.0");
                 xmlWriter.WriteAttributeString("xmlns", "xsi", null, "http://www.w3.org/2001/XMLSchema-instance");
-                xmlWriter.WriteAttributeString("xsi", "noNamespaceSchemaLocation", null, "HPDriverPackManifest.xsd");
+                xmlWriter.WriteAttributeString("xsi", "noNamespaceSchemaLocation", null, Constants.ManifestSchemaFileName);
 
                 WriteInfo(xmlWriter, driverPackName);
                 WriteIncludedSoftPaq(xmlWriter, analyzeResultList);
