@@ -53,7 +53,7 @@ namespace IXVEVO.Manageability.Core.DriverPack
             xmlWriter.WriteEndElement();
 
             xmlWriter.WriteStartElement("Author");
-            xmlWriter.WriteString("IXVEVO Driver Pack Builder");
+            xmlWriter.WriteString(Constants.Author);
             xmlWriter.WriteEndElement();
 
             xmlWriter.WriteStartElement("GeneratedBy");
