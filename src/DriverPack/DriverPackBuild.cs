@@ -506,7 +506,7 @@ namespace IXVEVO.Manageability.Core.DriverPack
         private void InitializeLog()
         {
             // set up logging
-            System.Collections.Specialized.NameValueCollection loggingConfig = new NameValueCollection
+            NameValueCollection loggingConfig = new NameValueCollection
             {
                 {"logging:filePath", Path.Combine(this.DataFilePath, Constants.DriverPackBuildLogFileName)},
                 {"logging:destination", "Files"},

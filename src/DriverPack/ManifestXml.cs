@@ -79,8 +79,7 @@ namespace IXVEVO.Manageability.Core.DriverPack
                 xmlWriter.WriteStartElement("SoftPaq");
 
                 xmlWriter.WriteStartElement("SoftPaqNumber");
-                var id = validPaq.GetId();
-                xmlWriter.WriteString(id);
+                xmlWriter.WriteString(validPaq.GetId());
                 xmlWriter.WriteEndElement();
 
                 xmlWriter.WriteStartElement("SoftPaqTitle");

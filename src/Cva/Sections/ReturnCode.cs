@@ -89,11 +89,9 @@ namespace IXVEVO.Manageability.Core.Cva.Sections
             rebootRequired = false;
             if (Items.Keys.Contains(returnCode))
             {
-                var result = Items[returnCode].InstallationResult;
-                var rr = Items[returnCode].RebootRequirement;
-                if (result == Result.Success)
+                if (Items[returnCode].InstallationResult == Result.Success)
                 {
-                    rebootRequired = rr;
+                    rebootRequired = Items[returnCode].RebootRequirement;
                     return true;
                 }
             }
